@@ -187,9 +187,10 @@ namespace PlayerLimitMod.Patches
                 GameObject dot = UnityEngine.Object.Instantiate(template, holder);
                 dot.name = template.name + " (PLM " + (k + 1) + ")";
                 Image image = dot.GetComponent<Image>();
-                // A dot with no matching palette entry keeps the colour copied from the template.
-                if (image && palette != null && k < palette.Count)
-                    image.color = palette[k];
+                // Player k's colour opens its block of six; a dot with no matching palette entry keeps
+                // the colour copied from the template.
+                if (image && palette != null && k * 6 < palette.Count)
+                    image.color = palette[k * 6];
             }
         }
     }

@@ -251,8 +251,8 @@ namespace PlayerLimitMod.UI
         }
 
         // Places the bar at a world point with the given pivot and offset, then scales
-        // it down (not below minScale) and shifts it so that it stays on screen.
-        public void PlaceAtWorld(Vector3 world, Vector2 pivot, Vector2 offset, float minScale = 0.55f)
+        // it down (not below scale) and shifts it so that it stays on screen.
+        public void PlaceAtWorld(Vector3 world, Vector2 pivot, Vector2 offset, float scale = 0.55f)
         {
             if (!this.Root || !this.Root.parent) return;
             this.Root.pivot = pivot;
@@ -260,7 +260,7 @@ namespace PlayerLimitMod.UI
             this.Root.localScale = Vector3.one;
             Vector3 local = this.Root.parent.InverseTransformPoint(world);
             this.Root.localPosition = new Vector3(local.x + offset.x, local.y + offset.y, 0f);
-            FitOnScreen(minScale);
+            FitOnScreen(scale);
         }
 
         private void FitOnScreen(float minScale)
