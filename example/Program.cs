@@ -12,10 +12,9 @@ using UnityEngine.UI;
 new GameObject("BepInEx_Manager").AddComponent<PlayerLimitPlugin>();
 
 int n = args.Length > 0 ? int.Parse(args[0]) : 8;
-List<Character> heroes = Enumerable.Range(1, n).Select(i => new Character { Name = "Hero " + i }).ToList();
-Singleton<NetworkingManager>().PartyCharacters = heroes;
+List<Character> roster = Enumerable.Range(1, n).Select(i => new Character { Name = "Hero " + i }).ToList();
+var network = Singleton<NetworkingManager>();
 var game = Singleton<GameLogic>();
-game.ControlledCharacters = heroes;
 Singleton<GUIManager>();
 Singleton<DiceRollingManager>();
 
@@ -27,12 +26,16 @@ Console.WriteLine($"Main menu: Steam lobby for {menu.SteamLobby.MaxMembers}, Pla
 
 var select = CharacterChoiceManager.Create();
 select.Start();
-foreach (Character hero in heroes)
+foreach (Character hero in roster)
 {
     select.SelectedCharacter = hero;
     select.ToggleSelectedCharacter();
 }
 select.Update();
+// The party is the heroes character select took.
+List<Character> heroes = select.partyHolder.GetComponentsInChildren<CharacterChoiceItem>(true).Select(s => s.Character).Where(c => c != null).ToList();
+network.PartyCharacters = game.ControlledCharacters = heroes;
+n = heroes.Count;
 var recruit = new GameObject("RosterItem").AddComponent<CharacterChoiceItem>();
 recruit.Manager = select;
 recruit.Character = new Character { Name = "Recruit" };
@@ -125,5 +128,6 @@ static string Shown<T>(Component screen, Func<T, Character> hero) where T : Comp
 static string Texts(Component screen) =>
     string.Join(" | ", screen.GetComponentsInChildren<TMP_Text>(false).Select(t => t.text));
 
+// A pager's arrows are there only while it has more than one page.
 static void Click(Component screen, string button) =>
-    screen.GetComponentsInChildren<Button>(false).First(b => b.name == button).onClick.Invoke();
+    screen.GetComponentsInChildren<Button>(false).FirstOrDefault(b => b.name == button)?.onClick.Invoke();

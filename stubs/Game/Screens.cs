@@ -318,7 +318,11 @@ public class AdventureRewards : MonoBehaviour
         var bars = GameUi.Rect("XpBars", parent, 0f, 0f, 900f, 300f);
         bars.gameObject.AddComponent<LayoutGroup>();
         var meters = new CharXpMeter[6];
-        for (int i = 0; i < 6; i++) meters[i] = GameUi.Add<CharXpMeter>("CharXpMeter", bars, 0f, 125f - i * 50f, 900f, 46f);
+        for (int i = 0; i < 6; i++)
+        {
+            meters[i] = GameUi.Add<CharXpMeter>("CharXpMeter", bars, 0f, 125f - i * 50f, 900f, 46f);
+            meters[i].gameObject.SetActive(false);
+        }
         return meters;
     }
 

@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera }
 
     public class Camera : Behaviour { }
 
@@ -32,7 +32,7 @@ namespace UnityEngine
 
     public enum TextureFormat { RGBA32 }
 
-    public enum FilterMode { Point, Bilinear }
+    public enum FilterMode { Bilinear }
 
     public class Texture2D : Object
     {
@@ -64,10 +64,6 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite();
     }
 }

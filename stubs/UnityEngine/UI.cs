@@ -55,7 +55,7 @@ namespace UnityEngine.UI
 
     public struct Navigation
     {
-        public enum Mode { None, Automatic }
+        public enum Mode { None }
 
         public Mode mode;
     }
@@ -97,9 +97,9 @@ namespace TMPro
 {
     public enum TextAlignmentOptions { Left, Center, Right }
 
-    public enum TextWrappingModes { NoWrap, Normal }
+    public enum TextWrappingModes { NoWrap }
 
-    public enum TextOverflowModes { Overflow, Ellipsis }
+    public enum TextOverflowModes { Overflow }
 
     public class TMP_FontAsset : Object { }
 
