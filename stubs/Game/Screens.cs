@@ -8,31 +8,21 @@ using UnityEngine.UI;
 internal static class GameUi
 {
     /// <summary>An overlay canvas filling the screen, so that world units are screen pixels.</summary>
-    public static Transform Canvas(string name)
-    {
-        var canvas = new GameObject(name, typeof(RectTransform), typeof(Canvas));
-        Place(canvas.transform, Screen.width / 2f, Screen.height / 2f, Screen.width, Screen.height);
-        return canvas.transform;
-    }
+    public static Transform Canvas(string name) =>
+        Add<Canvas>(name, null, Screen.width / 2f, Screen.height / 2f, Screen.width, Screen.height).transform;
 
     /// <summary>A rect of the given size centred at (x, y) from its parent's pivot.</summary>
     public static RectTransform Rect(string name, Transform parent, float x, float y, float width, float height)
     {
         var rt = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
         rt.SetParent(parent, false);
-        Place(rt, x, y, width, height);
+        rt.sizeDelta = new Vector2(width, height);
+        rt.anchoredPosition = new Vector2(x, y);
         return rt;
     }
 
     public static T Add<T>(string name, Transform parent, float x, float y, float width, float height) where T : Component =>
         Rect(name, parent, x, y, width, height).gameObject.AddComponent<T>();
-
-    private static void Place(Transform t, float x, float y, float width, float height)
-    {
-        var rt = (RectTransform)t;
-        rt.sizeDelta = new Vector2(width, height);
-        rt.anchoredPosition = new Vector2(x, y);
-    }
 }
 
 public class LoadableUIWindow<T> : MonoBehaviour where T : LoadableUIWindow<T>
