@@ -32,20 +32,21 @@ namespace PlayerLimitMod.Tests
                 new CodeInstruction(OpCodes.Ldc_I4_6), new CodeInstruction(OpCodes.Clt),
                 new CodeInstruction(OpCodes.Ldc_I4_S, (sbyte)6), new CodeInstruction(OpCodes.Stloc_0),
                 new CodeInstruction(OpCodes.Ldc_I4, 6), new CodeInstruction(OpCodes.Bge_S, end),
+                new CodeInstruction(OpCodes.Ldc_I4_6), new CodeInstruction(OpCodes.Bne_Un_S, end), // if (count == 6)
                 new CodeInstruction(OpCodes.Ldc_I4_S, (sbyte)7), new CodeInstruction(OpCodes.Ceq),
                 new CodeInstruction(OpCodes.Ldc_I4_6),
             };
 
             List<CodeInstruction> done = null;
-            string log = Log(() => done = new List<CodeInstruction>(Il.ReplaceSix(Code(), Il.FeedsComparison, 2, "Here")));
-            Assert.Equal(new[] { OpCodes.Call, OpCodes.Ldc_I4_S, OpCodes.Call, OpCodes.Ldc_I4_S, OpCodes.Ldc_I4_6 },
-                new[] { done[0].opcode, done[2].opcode, done[4].opcode, done[6].opcode, done[8].opcode });
+            string log = Log(() => done = new List<CodeInstruction>(Il.ReplaceSix(Code(), Il.FeedsComparison, 3, "Here")));
+            Assert.Equal(new[] { OpCodes.Call, OpCodes.Ldc_I4_S, OpCodes.Call, OpCodes.Call, OpCodes.Ldc_I4_S, OpCodes.Ldc_I4_6 },
+                new[] { done[0].opcode, done[2].opcode, done[4].opcode, done[6].opcode, done[8].opcode, done[10].opcode });
             Assert.Equal("get_MaxPlayers", ((System.Reflection.MethodInfo)done[0].operand).Name);
             Assert.Equal(end, done[5].operand);
             Assert.Equal("", log);
 
-            log = Log(() => Il.ReplaceSix(Code(), Il.FeedsComparison, 3, "Here"));
-            Assert.Contains("[Warning:Player Limit Mod] Here: expected to replace 3 party-size constant(s) but found 2.", log);
+            log = Log(() => Il.ReplaceSix(Code(), Il.FeedsComparison, 4, "Here"));
+            Assert.Contains("[Warning:Player Limit Mod] Here: expected to replace 4 party-size constant(s) but found 3.", log);
         }
 
         [Fact]
