@@ -67,7 +67,7 @@ namespace PlayerLimitMod.Patches
     [HarmonyPatch(typeof(GameLogic), nameof(GameLogic.SetupBattleInfo))]
     internal static class Enemies_MoreForBigParties
     {
-        static void Prefix(global::Burst2Flame.BattleInfo battle, ref int pointsToSpend)
+        static void Prefix(Burst2Flame.BattleInfo battle, ref int pointsToSpend)
         {
             // Zero or negative budgets are left alone, so a battle that spends no points does not
             // gain enemies.
@@ -232,17 +232,17 @@ namespace PlayerLimitMod.Patches
         }
     }
 
-    [HarmonyPatch(typeof(global::EventWindow), "ExecuteStartEvent")]
+    [HarmonyPatch(typeof(EventWindow), "ExecuteStartEvent")]
     internal static class Event_ResultRows_Start
     {
-        static void Prefix(global::EventWindow __instance) { EventResultRows.Ensure(__instance); }
+        static void Prefix(EventWindow __instance) { EventResultRows.Ensure(__instance); }
     }
 
-    [HarmonyPatch(typeof(global::EventOptionSelectionItem), "ShowAllCharacterResultEffectText")]
+    [HarmonyPatch(typeof(EventOptionSelectionItem), "ShowAllCharacterResultEffectText")]
     internal static class Event_ResultRows_Show
     {
         // No window is passed here, so the shown instance is used.
-        static void Prefix() { EventResultRows.Ensure(LoadableUIWindow<global::EventWindow>.Instance); }
+        static void Prefix() { EventResultRows.Ensure(LoadableUIWindow<EventWindow>.Instance); }
     }
 
     /// <summary>

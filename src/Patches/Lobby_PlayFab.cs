@@ -40,7 +40,7 @@ namespace PlayerLimitMod.Patches
                 var f = AccessTools.Field(typeof(PlayFabMultiplayer), field);
                 // Only a positive uint counts as a limit; a missing field, other type, zero or any
                 // reflection error falls back to the default.
-                if ((object)f != null && f.GetValue(null) is uint v && v > 0) return v;
+                if (f != null && f.GetValue(null) is uint v && v > 0) return v;
             }
             catch { }
             return fallback;

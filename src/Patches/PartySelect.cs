@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using HarmonyLib;
 
 namespace PlayerLimitMod.Patches
@@ -23,7 +24,7 @@ namespace PlayerLimitMod.Patches
     [HarmonyPatch]
     static class PartySelect_PartyMax
     {
-        static System.Collections.Generic.IEnumerable<System.Reflection.MethodBase> TargetMethods()
+        static IEnumerable<MethodBase> TargetMethods()
         {
             // The cap is set before each of these runs, so none of them reads the game's own value
             // first.
@@ -39,8 +40,8 @@ namespace PlayerLimitMod.Patches
     [HarmonyPatch(typeof(CharacterChoiceManager), nameof(CharacterChoiceManager.Update))]
     static class PartySelect_UpdateAcceptButton
     {
-        static System.Collections.Generic.IEnumerable<CodeInstruction> Transpiler(
-            System.Collections.Generic.IEnumerable<CodeInstruction> code) =>
+        static IEnumerable<CodeInstruction> Transpiler(
+            IEnumerable<CodeInstruction> code) =>
             Il.ReplaceSix(code, Il.FeedsComparison, 1, "CharacterChoiceManager.Update");
     }
 
@@ -48,14 +49,14 @@ namespace PlayerLimitMod.Patches
     [HarmonyPatch]
     static class PartySelect_RefreshCoroutine
     {
-        static System.Reflection.MethodBase TargetMethod() =>
+        static MethodBase TargetMethod() =>
             Il.StateMachineMoveNext(typeof(CharacterChoiceManager), "ExecuteRefreshCharacters");
 
-        static System.Collections.Generic.IEnumerable<CodeInstruction> Transpiler(
-            System.Collections.Generic.IEnumerable<CodeInstruction> code) =>
+        static IEnumerable<CodeInstruction> Transpiler(
+            IEnumerable<CodeInstruction> code) =>
             Il.ReplaceSix(code, Il.FeedsComparison, 2, "CharacterChoiceManager.ExecuteRefreshCharacters");
 
-        static System.Reflection.FieldInfo _thisField;
+        static FieldInfo _thisField;
 
         static void Postfix(object __instance, bool __result)
         {
@@ -74,8 +75,8 @@ namespace PlayerLimitMod.Patches
     [HarmonyPatch(typeof(CharacterChoiceItem), nameof(CharacterChoiceItem.MouseOver))]
     static class PartySelect_MouseOverHint
     {
-        static System.Collections.Generic.IEnumerable<CodeInstruction> Transpiler(
-            System.Collections.Generic.IEnumerable<CodeInstruction> code) =>
+        static IEnumerable<CodeInstruction> Transpiler(
+            IEnumerable<CodeInstruction> code) =>
             Il.ReplaceSix(code, Il.FeedsComparison, 1, "CharacterChoiceItem.MouseOver");
     }
 

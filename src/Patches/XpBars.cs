@@ -58,9 +58,8 @@ namespace PlayerLimitMod.Patches
 
         static void Prefix(PostBattleManager __instance)
         {
-            var root = (Component)__instance;
-            if (XpBars.Ensure(root, "Post-battle"))
-                Meters(__instance) = root.GetComponentsInChildren<CharXpMeter>(true);
+            if (XpBars.Ensure(__instance, "Post-battle"))
+                Meters(__instance) = __instance.GetComponentsInChildren<CharXpMeter>(true);
         }
     }
 }

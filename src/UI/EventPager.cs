@@ -119,7 +119,7 @@ namespace PlayerLimitMod.UI
                     var pager = holder.GetComponent<WheelPager>();
                     if (!pager) pager = holder.gameObject.AddComponent<WheelPager>();
                     pager.OnStep = Step;
-                    PlayerLimitPlugin.Debug($"Event nav bar created");
+                    PlayerLimitPlugin.Debug("Event nav bar created");
                 }
             }
 

@@ -138,7 +138,7 @@ namespace PlayerLimitMod.UI
                 if (!pager) pager = mgr.gameObject.AddComponent<WheelPager>();
                 pager.OnStep = Step;
 
-                PlayerLimitPlugin.Debug($"Portrait nav bar created");
+                PlayerLimitPlugin.Debug("Portrait nav bar created");
             }
 
             if (_nav == null || !_nav.Alive) return;

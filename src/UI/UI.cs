@@ -131,7 +131,7 @@ namespace PlayerLimitMod.UI
             }
             else
             {
-                img.color = UiKit.BoxColor;
+                img.color = BoxColor;
             }
             if (Math.Abs(rotationZ) > 0.01f)
             {
@@ -186,12 +186,12 @@ namespace PlayerLimitMod.UI
 
         public bool Alive { get { return this.Root != null; } }
 
-        public NavBar(string name, Transform parent, Transform fontSource, bool vertical, System.Action<int> step)
+        public NavBar(string name, Transform parent, Transform fontSource, bool vertical, Action<int> step)
         {
             _vertical = vertical;
             Vector2 btn = vertical ? new Vector2(24f, 28f) : new Vector2(52f, 24f);
             float lab = vertical ? 44f : 84f;
-            float gap = vertical ? 4f : 4f;
+            float gap = 4f;
             float h = vertical ? 32f : 30f;
             float slim = 6f;
             // The width is the sum of both margins, both buttons, both gaps and the label: 6 + 52
@@ -315,7 +315,7 @@ namespace PlayerLimitMod.UI
     /// <summary>Turns mouse wheel movement over its object into page steps.</summary>
     internal class WheelPager : MonoBehaviour, IScrollHandler
     {
-        public System.Action<int> OnStep;
+        public Action<int> OnStep;
 
         public void OnScroll(PointerEventData eventData)
         {
