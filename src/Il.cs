@@ -106,9 +106,9 @@ namespace PlayerLimitMod
         {
             // Matching on "<Name>" alone means another iterator or lambda whose generated name
             // starts the same way could be picked first; returns null when nothing matches.
-            Type contained = owner.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic)
+            Type stateMachine = owner.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic)
                 .FirstOrDefault(t => t.Name.StartsWith("<" + sourceMethodName + ">", StringComparison.Ordinal));
-            return contained != null ? AccessTools.Method(contained, "MoveNext") : null;
+            return stateMachine != null ? AccessTools.Method(stateMachine, "MoveNext") : null;
         }
 
         /// <summary>The instructions that take a constant and compare it against something.</summary>

@@ -14,29 +14,29 @@ namespace PlayerLimitMod.Patches
 
         static void Prefix(ItemRightClick __instance)
         {
-            var slots = __instance.Options;
-            if (slots == null || slots.Length == 0) return;
+            var options = __instance.Options;
+            if (options == null || options.Length == 0) return;
 
             // One option per party member plus the fixed entries, e.g. a party of 5 needs 11
             // options.
             int need = (NetworkingManager.Instance?.PartyCharacters?.Count ?? 0) + FixedEntries;
-            if (slots.Length >= need) return;
+            if (options.Length >= need) return;
 
-            var proto = slots[slots.Length - 1];
+            var proto = options[options.Length - 1];
             var parent = proto.transform.parent;
-            var fitter = parent ? parent.GetComponent<LayoutGroup>() : null;
+            var layoutGroup = parent ? parent.GetComponent<LayoutGroup>() : null;
 
-            var all = new ItemRightClickOption[need]; Array.Copy(slots, all, slots.Length);
+            var all = new ItemRightClickOption[need]; Array.Copy(options, all, options.Length);
             var first = ((RectTransform)proto.transform).anchoredPosition;
             // The spacing is taken from the last two options, e.g. y -40 and -70 give a step of
             // (0, -30); with only one option, its own height downward is used.
-            var step = slots.Length > 1
+            var step = options.Length > 1
                 ? ((RectTransform)proto.transform).anchoredPosition
-                  - ((RectTransform)slots[slots.Length - 2].transform).anchoredPosition
+                  - ((RectTransform)options[options.Length - 2].transform).anchoredPosition
                 : new Vector2(0f, -((RectTransform)proto.transform).rect.height);
             int sib = proto.transform.GetSiblingIndex() + 1;
 
-            for (int i = slots.Length; i < need; i++)
+            for (int i = options.Length; i < need; i++)
             {
                 var clone = UnityEngine.Object.Instantiate(proto.gameObject, parent);
                 clone.name = proto.gameObject.name + " (PLM " + (i + 1) + ")";
@@ -44,14 +44,14 @@ namespace PlayerLimitMod.Patches
                 clone.transform.SetSiblingIndex(sib++);
                 // Inside a layout group the group places the clones, so positions are only set by
                 // hand without one.
-                if (!fitter) ((RectTransform)clone.transform).anchoredPosition =
-                    first + step * (i - slots.Length + 1);
+                if (!layoutGroup) ((RectTransform)clone.transform).anchoredPosition =
+                    first + step * (i - options.Length + 1);
                 all[i] = clone.GetComponent<ItemRightClickOption>();
             }
 
             // The grown array replaces the menu's own, so later code sees every option.
             __instance.Options = all;
-            PlayerLimitPlugin.Debug($"Item right-click menu grown {slots.Length} -> {need} options");
+            PlayerLimitPlugin.Debug($"Item right-click menu grown {options.Length} -> {need} options");
         }
 
         // The menu grows with the party and can open below the screen, where the bottom entries

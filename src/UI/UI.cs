@@ -193,10 +193,10 @@ namespace PlayerLimitMod.UI
             float lab = vertical ? 44f : 84f;
             float gap = 4f;
             float h = vertical ? 32f : 30f;
-            float slim = 6f;
+            float margin = 6f;
             // The width is the sum of both margins, both buttons, both gaps and the label: 6 + 52
             // + 4 + 84 + 4 + 52 + 6 = 208 when horizontal.
-            float w = slim + btn.x + gap + lab + gap + btn.x + slim;
+            float w = margin + btn.x + gap + lab + gap + btn.x + margin;
 
             this.Root = UiKit.Rect(name, parent);
             // The bar ignores any layout group on its parent, so it can be placed freely.
@@ -217,9 +217,9 @@ namespace PlayerLimitMod.UI
             // The vertical bar uses the right arrow turned 90 degrees for previous and -90 degrees
             // for next, so the two arrows point opposite ways.
             _prev = UiKit.ArrowButton(name + "Prev", this.Root, vertical ? UiKit.RightArrow : UiKit.LeftArrow, vertical ? 90f : 0f, btn, delegate { step(-1); });
-            UiKit.Place((RectTransform)_prev.transform, new Vector2(0f, 0.5f), new Vector2(0f, 0.5f), btn, new Vector2(slim, 0f));
+            UiKit.Place((RectTransform)_prev.transform, new Vector2(0f, 0.5f), new Vector2(0f, 0.5f), btn, new Vector2(margin, 0f));
             _next = UiKit.ArrowButton(name + "Next", this.Root, UiKit.RightArrow, vertical ? -90f : 0f, btn, delegate { step(1); });
-            UiKit.Place((RectTransform)_next.transform, new Vector2(1f, 0.5f), new Vector2(1f, 0.5f), btn, new Vector2(-slim, 0f));
+            UiKit.Place((RectTransform)_next.transform, new Vector2(1f, 0.5f), new Vector2(1f, 0.5f), btn, new Vector2(-margin, 0f));
 
             RectTransform labRt = UiKit.Rect(name + "Label", this.Root);
             UiKit.Place(labRt, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(lab, h), Vector2.zero);
