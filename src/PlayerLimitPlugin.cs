@@ -81,7 +81,7 @@ namespace PlayerLimitMod
             PartySlotsPerPageEntry = Config.Bind(
                 "UI",
                 "PartySlotsPerPage",
-                6,
+                VanillaLimit,
                 new ConfigDescription(
                     "Party slots shown per page on the character select screen.",
                     new AcceptableValueRange<int>(1, 12)));
@@ -89,7 +89,7 @@ namespace PlayerLimitMod
             PortraitsPerPageEntry = Config.Bind(
                 "UI",
                 "PortraitsPerPage",
-                6,
+                VanillaLimit,
                 new ConfigDescription(
                     "Hero portraits shown per page in the left-hand portrait column. Values above 6 may run off small screens.",
                     new AcceptableValueRange<int>(1, 12)));
@@ -97,7 +97,7 @@ namespace PlayerLimitMod
             EventPortraitsPerPageEntry = Config.Bind(
                 "UI",
                 "EventPortraitsPerPage",
-                6,
+                VanillaLimit,
                 new ConfigDescription(
                     "Hero tiles shown per page in map events (Choose Character / Choose As Party). The row is sized for 6; higher values may overflow it.",
                     new AcceptableValueRange<int>(1, 12)));

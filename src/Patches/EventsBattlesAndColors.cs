@@ -84,7 +84,7 @@ namespace PlayerLimitMod.Patches
         {
             float per = PlayerLimitPlugin.ExtraEnemyPointsPerHero;
             // Six is the table size the game was built for; only heroes beyond it add points.
-            int extraHeroes = Arrays.PartyCount() - 6;
+            int extraHeroes = Arrays.PartyCount() - PlayerLimitPlugin.VanillaLimit;
             if (per <= 0f || extraHeroes <= 0) return 0;
             // The product is rounded, so with 0.5 points per hero and 3 extra heroes, 1.5 rounds
             // to 2.
